@@ -141,6 +141,9 @@ namespace EBL
         /// <returns> string value of the storage card of the device  </returns>
         private string GetStorageCardFolder()
         {
+            // Off the phone no folder carries the Temporary attribute: EBL_STORAGE_CARD names the card.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return Environment.GetEnvironmentVariable("EBL_STORAGE_CARD") ?? string.Empty;
             // Stays empty when no root folder carries the Temporary attribute.
             string sdCardFolder = string.Empty;
 
@@ -185,7 +188,7 @@ namespace EBL
                 // zharet.exe is listed twice.
                 foreach (FileInfo hFile in tempFile)
                 {
-                    string[] tFolder = folder.Split('\\');
+                    string[] tFolder = folder.Split('\\', '/');
                     // The label is the last path segment with every PREFIX occurrence removed.
                     string finalName = tFolder[tFolder.Length - 1].Replace(@PREFIX, "");
                     // Folders whose name contains TEMP_FOLDER are never listed.

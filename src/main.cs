@@ -542,6 +542,9 @@ namespace EBL
         /// </summary>
         private string GetStorageCardFolder()
         {
+            // Off the phone no folder carries the Temporary attribute: EBL_STORAGE_CARD names the card.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return Environment.GetEnvironmentVariable("EBL_STORAGE_CARD") ?? string.Empty;
             string storagePath = string.Empty;
             foreach (string dir in Directory.GetDirectories(@"\"))
             {
@@ -573,7 +576,7 @@ namespace EBL
                 FileInfo[] files = di.GetFiles("*aret.exe");
                 foreach (FileInfo f in files)
                 {
-                    string[] userSplit = s.Split('\\');
+                    string[] userSplit = s.Split('\\', '/');
                     // Folders renamed with the PREFIX suffix are listed under their plain name,
                     // and the loader's temp folder is skipped.
                     string buildName = userSplit[userSplit.Length - 1].Replace(PREFIX, "");
