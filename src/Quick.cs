@@ -184,9 +184,8 @@ namespace EBL
             {
                 DirectoryInfo tempInfo = new DirectoryInfo(folder);
                 FileInfo[] tempFile = tempInfo.GetFiles("*aret.exe");
-                // There is one entry per matching file, so a folder holding both haret.exe and
-                // zharet.exe is listed twice.
-                foreach (FileInfo hFile in tempFile)
+                // A folder holding haret.exe, zharet.exe or both is one entry.
+                if (tempFile.Length > 0)
                 {
                     string[] tFolder = folder.Split('\\', '/');
                     // The label is the last path segment with every PREFIX occurrence removed.
@@ -222,17 +221,19 @@ namespace EBL
                 }
                 else
                 {
-                    execPath = storagePath + @"\" + execLocation + @"\haret.exe";
+                    // The "Root" build boots from the card's root.
+                    string folder = (execLocation.ToLower() == "root") ? storagePath : storagePath + @"\" + execLocation;
+                    execPath = folder + @"\haret.exe";
                     // haret.exe is preferred, and zharet.exe is used only when haret.exe is
                     // absent.
                     if (!File.Exists(execPath))
                     {
-                        if (File.Exists(storagePath + @"\" + execLocation + @"\zharet.exe"))
+                        if (File.Exists(folder + @"\zharet.exe"))
                         {
-                            execPath = storagePath + @"\" + execLocation + @"\zharet.exe";
+                            execPath = folder + @"\zharet.exe";
                         }
                     }
-                    clrPath = storagePath + @"\" + execLocation + @"\CLRCAD.exe";
+                    clrPath = folder + @"\CLRCAD.exe";
                 }
                 // If no bootloader exists, nothing starts and the app exits without a message. The
                 // message box appears only when an exception is thrown.

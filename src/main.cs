@@ -391,7 +391,10 @@ namespace EBL
             btnTimer.Enabled = false;
             progress.Visible = btnCancel.Visible = true;
             progress.Minimum = 1;
+            progress.Value = 1;
             progress.Maximum = BootTimer;
+            // The countdown runs the length that is chosen now.
+            countdownTimer = BootTimer;
 
             if (AutoBoot == "1")
                 countdown.Enabled = true;
@@ -557,8 +560,7 @@ namespace EBL
 
         /// <summary>
         /// Keys are consecutive integers from 1, which the cycling and Count-based code depend on.
-        /// A folder gets one entry for each *aret.exe inside it, so a folder holding both haret.exe
-        /// and zharet.exe is listed twice.
+        /// A folder holding any *aret.exe gets one entry.
         /// </summary>
         private void detectNewBuilds()
         {
@@ -574,7 +576,7 @@ namespace EBL
 
                 DirectoryInfo di = new DirectoryInfo(s);
                 FileInfo[] files = di.GetFiles("*aret.exe");
-                foreach (FileInfo f in files)
+                if (files.Length > 0)
                 {
                     string[] userSplit = s.Split('\\', '/');
                     // Folders renamed with the PREFIX suffix are listed under their plain name,
@@ -630,14 +632,16 @@ namespace EBL
                     haret = storagePath + "\\" + execLocation + "\\" + getUbuntuExec();
                 else
                 {
-                    haret = storagePath + "\\" + execLocation + "\\haret.exe";
+                    // The "Root" build boots from the card's root, as isValidLocationReg checks it.
+                    string folder = (execLocation.ToLower() == "root") ? storagePath : storagePath + "\\" + execLocation;
+                    haret = folder + "\\haret.exe";
 
                     // zharet.exe is the fallback when haret.exe is missing.
                     if (!File.Exists(haret))
-                        if (File.Exists(storagePath + "\\" + execLocation + "\\zharet.exe"))
-                            haret = storagePath + "\\" + execLocation + "\\zharet.exe";
+                        if (File.Exists(folder + "\\zharet.exe"))
+                            haret = folder + "\\zharet.exe";
 
-                    clrcad = storagePath + "\\" + execLocation + "\\CLRCAD.exe";
+                    clrcad = folder + "\\CLRCAD.exe";
                 }
 
 
