@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 // The tests share config.xml beside EBL.exe and the thread's message queue.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -75,7 +76,7 @@ namespace EBL.Tests
         protected static bool Start(params string[] args)
         {
             bool stopped = false;
-            using (System.Windows.Forms.Timer watchdog = new System.Windows.Forms.Timer())
+            using (Timer watchdog = new Timer())
             {
                 watchdog.Interval = 5000;
                 watchdog.Tick += delegate { stopped = true; Application.Exit(); };
@@ -111,7 +112,7 @@ namespace EBL.Tests
         {
             bool ranOn = false;
             using (Form probe = new Form())
-            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            using (Timer timer = new Timer())
             {
                 timer.Interval = 300;
                 timer.Tick += delegate { ranOn = true; probe.Close(); };
@@ -127,7 +128,7 @@ namespace EBL.Tests
         protected static string Answer(Action job)
         {
             string said = null;
-            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            using (Timer timer = new Timer())
             {
                 timer.Interval = 50;
                 timer.Tick += delegate
@@ -181,7 +182,7 @@ namespace EBL.Tests
         /// </summary>
         protected static void Tick(main menu)
         {
-            Call<object>(Get<System.Windows.Forms.Timer>(menu, "countdown"), "OnTick", BindingFlags.Instance, EventArgs.Empty);
+            Call<object>(Get<Timer>(menu, "countdown"), "OnTick", BindingFlags.Instance, EventArgs.Empty);
         }
 
         /// <summary>
@@ -191,8 +192,8 @@ namespace EBL.Tests
         public void Dispose()
         {
             foreach (main menu in menus)
-                if (Get<System.Windows.Forms.Timer>(menu, "countdown") != null)
-                    Get<System.Windows.Forms.Timer>(menu, "countdown").Enabled = false;
+                if (Get<Timer>(menu, "countdown") != null)
+                    Get<Timer>(menu, "countdown").Enabled = false;
             while (Ended()) { }
         }
     }

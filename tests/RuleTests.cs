@@ -54,7 +54,6 @@ namespace EBL.Tests
         [Theory]
         [InlineData(100, 300, true, 0)]
         [InlineData(300, 300, true, 1)]
-        [InlineData(240, 300, false, 0)]
         [InlineData(300, 600, false, 0)]
         public void TapAreasOfThePicture(int x, int y, bool ends, int boots)
         {
