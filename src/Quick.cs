@@ -66,9 +66,15 @@ namespace EBL
             {
                 InitializeComponent();
                 storagePath = GetStorageCardFolder();
+                if (string.IsNullOrEmpty(storagePath))
+                {
+                    MessageBox.Show("No Storage Card detected.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                    Application.Exit();
+                    return;
+                }
                 detectNewBuilds();
-                // With zero or one build no list is shown, and the entry at key 1 is booted
-                // directly.
+                // With zero or one build no list is shown, and the entry at key 1, if any, is
+                // booted directly.
                 if (androidBuilds.Count > 1)
                 {
                     int startX = 60;
@@ -107,7 +113,7 @@ namespace EBL
                 else
                 {
                     // boot the android build 
-                    this.execLocation = androidBuilds[1].ToString();
+                    this.execLocation = Convert.ToString(androidBuilds[1]);
                     bootAndroid();
                     Application.Exit();
                 }

@@ -24,6 +24,12 @@ namespace EBL.Tests
             Environment.SetEnvironmentVariable("EBL_STORAGE_CARD", null);
             Assert.Equal("No Storage Card detected.", Answer(() => Menu()));
             Assert.True(Ended());
+            Assert.Equal("No Storage Card detected.", Answer(() => new Quick("")));
+            Assert.True(Ended());
+            NewCard("Android/readme.txt");
+            new Quick("");
+            Assert.True(Ended());
+            Assert.Empty(Launched(0));
         }
 
         [Fact]
