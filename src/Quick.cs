@@ -229,6 +229,9 @@ namespace EBL
                 {
                     // The "Root" build boots from the card's root.
                     string folder = (execLocation.ToLower() == "root") ? storagePath : storagePath + @"\" + execLocation;
+                    // A folder renamed with the PREFIX suffix is listed under its plain name.
+                    if (!Directory.Exists(folder))
+                        folder += PREFIX;
                     execPath = folder + @"\haret.exe";
                     // haret.exe is preferred, and zharet.exe is used only when haret.exe is
                     // absent.

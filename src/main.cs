@@ -634,6 +634,9 @@ namespace EBL
                 {
                     // The "Root" build boots from the card's root, as isValidLocationReg checks it.
                     string folder = (execLocation.ToLower() == "root") ? storagePath : storagePath + "\\" + execLocation;
+                    // A folder renamed with the PREFIX suffix is listed under its plain name.
+                    if (!Directory.Exists(folder))
+                        folder += PREFIX;
                     haret = folder + "\\haret.exe";
 
                     // zharet.exe is the fallback when haret.exe is missing.
@@ -754,8 +757,11 @@ namespace EBL
                     haretPath = storagePath + "\\" + execLocation + "\\" + getUbuntuExec();
                 else
                 {
-                    haretPath = storagePath + "\\" + execLocation + "\\haret.exe";
-                    clrPath = storagePath + "\\" + execLocation + "\\zharet.exe";
+                    string folder = storagePath + "\\" + execLocation;
+                    if (!Directory.Exists(folder))
+                        folder += PREFIX;
+                    haretPath = folder + "\\haret.exe";
+                    clrPath = folder + "\\zharet.exe";
                 }
             }
 

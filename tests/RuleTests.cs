@@ -49,9 +49,10 @@ namespace EBL.Tests
         [InlineData("Froyo", "Froyo/zharet.exe")]
         [InlineData("Both", "Both/haret.exe")]
         [InlineData("ubuntu", "ubuntu/haret-ubuntu.exe")]
+        [InlineData("Android", "AndroidTEMPRENAME/haret.exe")]
         public void BootStartsTheBuildsBootloader(string build, string bootloader)
         {
-            NewCard("Froyo/zharet.exe", "Both/haret.exe", "Both/zharet.exe", "ubuntu/CLRCAD.exe", "ubuntu/haret-ubuntu.exe");
+            NewCard("AndroidTEMPRENAME/haret.exe", "Froyo/zharet.exe", "Both/haret.exe", "Both/zharet.exe", "ubuntu/CLRCAD.exe", "ubuntu/haret-ubuntu.exe");
             Settings("0", "0", 10, build);
             Click(Menu(), "btnAndroid");
             Assert.Equal(new[] { bootloader }, Launched(1));
@@ -121,6 +122,9 @@ namespace EBL.Tests
             NewCard("Both/haret.exe", "Both/zharet.exe");
             Assert.True(Start("quick"));
             Assert.Equal(new[] { "Both/haret.exe" }, Launched(1));
+            NewCard("AndroidTEMPRENAME/haret.exe");
+            Assert.True(Start("quick"));
+            Assert.Equal(new[] { "AndroidTEMPRENAME/haret.exe" }, Launched(1));
         }
 
         [Fact]
