@@ -385,8 +385,8 @@ namespace EBL
 
         private void btnAndroid_Click(object sender, EventArgs e)
         {
-            // With autoboot on, a tap starts the visible countdown instead of booting at once, so
-            // the user can still cancel.
+            // With autoboot into a build on, a tap starts the visible countdown instead of booting
+            // at once, so the user can still cancel.
             updateSettings("HaretLocation", execLocation);
             btnTimer.Enabled = false;
             progress.Visible = btnCancel.Visible = true;
@@ -396,7 +396,7 @@ namespace EBL
             // The countdown runs the length that is chosen now.
             countdownTimer = BootTimer;
 
-            if (AutoBoot == "1")
+            if (AutoBoot == "1" && AutoBootOS == "1")
                 countdown.Enabled = true;
             else
                 bootAndroid();

@@ -72,7 +72,7 @@ namespace EBL.Tests
         }
 
         [Fact]
-        public void CountdownIntoThePhonesSystemEndsWithoutBooting()
+        public void CountdownIntoThePhonesSystemEndsWithoutBootingButATapOnTheBuildBoots()
         {
             NewCard("Android/haret.exe");
             Settings("1", "0", 3, "Android");
@@ -81,6 +81,8 @@ namespace EBL.Tests
                 Tick(menu);
             Assert.True(Ended());
             Assert.Empty(Launched(0));
+            Click(Menu(), "btnAndroid");
+            Assert.Equal(new[] { "Android/haret.exe" }, Launched(1));
         }
 
         [Fact]
