@@ -229,6 +229,8 @@ namespace EBL
             Font drawfont = new Font("Verdana", 8, FontStyle.Regular);
             Rectangle drawbounds = new Rectangle(1, 1, 205, 29);
             e.Graphics.DrawString(label, drawfont, drawbrush, drawbounds);
+            drawbrush.Dispose();
+            drawfont.Dispose();
         }
 
         private void paintHandlerMore(object sender, PaintEventArgs e)
@@ -237,6 +239,8 @@ namespace EBL
             Font drawfont = new Font("Verdana", 8, FontStyle.Regular);
             Rectangle drawbounds = new Rectangle(1, 1, 205, 29);
             e.Graphics.DrawString(curLabelMore, drawfont, drawbrush, drawbounds);
+            drawbrush.Dispose();
+            drawfont.Dispose();
         }
 
         private void paintHandlerAndroid(object sender, PaintEventArgs e)
@@ -245,6 +249,8 @@ namespace EBL
             Font drawfont = new Font("Verdana", 8, FontStyle.Regular);
             Rectangle drawbounds = new Rectangle(5, 17, 201, 58);
             e.Graphics.DrawString(curLabelMain, drawfont, drawbrush, drawbounds);
+            drawbrush.Dispose();
+            drawfont.Dispose();
         }
 
         /// <summary>
@@ -601,7 +607,8 @@ namespace EBL
                 DirectoryInfo ubuntuInfo = new DirectoryInfo(storagePath + "\\ubuntu");
                 FileInfo[] ubuntuFiles = ubuntuInfo.GetFiles("*.exe");
                 // Count + 1 is the next free key only because the earlier keys run without gaps.
-                if (ubuntuFiles.Length > 0)
+                // The folder scan has already listed an ubuntu folder that holds *aret.exe.
+                if (ubuntuFiles.Length > 0 && !androidBuilds.ContainsValue("ubuntu"))
                     androidBuilds[(androidBuilds.Count + 1)] = "ubuntu";
             }
         }
