@@ -251,9 +251,9 @@ namespace EBL
                     // The helper is optional and is started before the bootloader.
                     if (File.Exists(clrPath))
                     {
-                        Process title = new Process();
-                        title.StartInfo.FileName = clrPath;
-                        title.Start();
+                        Process clrcad = new Process();
+                        clrcad.StartInfo.FileName = clrPath;
+                        clrcad.Start();
                     }
                     Process exec = new Process();
                     exec.StartInfo.FileName = execPath;
@@ -270,7 +270,7 @@ namespace EBL
         }
         #endregion
 
-        #region Ubutnu support
+        #region Ubuntu support
         private bool isUsingUbuntuFolder()
         {
             return this.execLocation.IndexOf("ubuntu") >= 0;

@@ -197,7 +197,7 @@ namespace EBL
         /// Cancel stops the countdown and rewinds both the timer and the bar, so a later start
         /// counts the full BootTimer again.
         /// </summary>
-        private void pictureBox4_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             try
             {
@@ -473,8 +473,8 @@ namespace EBL
 
         private void btnLabelBS_Click(object sender, EventArgs e)
         {
-            string appPath = ConfigRW.GetFolderPath(Environment.SpecialFolder.Programs);
-            if (File.Exists(appPath + "\\QuickLaunch.lnk"))
+            string programsFolder = ConfigRW.GetFolderPath(Environment.SpecialFolder.Programs);
+            if (File.Exists(programsFolder + "\\QuickLaunch.lnk"))
             {
                 ConfigRW.deleteShortcut(ConfigRW.GetFolderPath(Environment.SpecialFolder.Programs) + "\\" + SHORTCUT_NAME + ".lnk");
                 MessageBox.Show("Quicklaunch shortcut deleted.");
@@ -484,8 +484,8 @@ namespace EBL
                 try
                 {
                     string folder = ConfigRW.GetFolderPath(Environment.SpecialFolder.Programs);
-                    string setup = ConfigRW.getAppPath();
-                    bool isCreated = ConfigRW.CreateLink(setup + "\\EBL.exe", folder + "\\" + SHORTCUT_NAME + ".lnk", "quick");
+                    string appPath = ConfigRW.getAppPath();
+                    bool isCreated = ConfigRW.CreateLink(appPath + "\\EBL.exe", folder + "\\" + SHORTCUT_NAME + ".lnk", "quick");
                     if (isCreated)
                         MessageBox.Show("Quick launch shortcut created.");
                 }
@@ -749,7 +749,7 @@ namespace EBL
         private bool isValidLocationReg()
         {
             string haretPath = "";
-            string clrPath = "";
+            string zharetPath = "";
 
             if (execLocation.ToLower() == "root")
             {
@@ -768,11 +768,11 @@ namespace EBL
                     if (!Directory.Exists(folder))
                         folder += PREFIX;
                     haretPath = folder + "\\haret.exe";
-                    clrPath = folder + "\\zharet.exe";
+                    zharetPath = folder + "\\zharet.exe";
                 }
             }
 
-            return (File.Exists(haretPath) || File.Exists(clrPath));
+            return (File.Exists(haretPath) || File.Exists(zharetPath));
         }
 
         /// <summary>
@@ -942,7 +942,7 @@ namespace EBL
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new Size(41, 34);
             this.btnCancel.Visible = false;
-            this.btnCancel.Click += new EventHandler(this.pictureBox4_Click);
+            this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
             // 
             // btnAndroidAuto
             // 
