@@ -474,7 +474,7 @@ namespace EBL
         private void btnLabelBS_Click(object sender, EventArgs e)
         {
             string programsFolder = ConfigRW.GetFolderPath(Environment.SpecialFolder.Programs);
-            if (File.Exists(programsFolder + "\\QuickLaunch.lnk"))
+            if (File.Exists(programsFolder + "\\" + SHORTCUT_NAME + ".lnk"))
             {
                 ConfigRW.deleteShortcut(ConfigRW.GetFolderPath(Environment.SpecialFolder.Programs) + "\\" + SHORTCUT_NAME + ".lnk");
                 MessageBox.Show("Quicklaunch shortcut deleted.");
@@ -503,7 +503,7 @@ namespace EBL
         internal const string TEMP_FOLDER = "temp_loader_files";
         internal const string TEMP_FILE = "_donotdelete_.tmp";
 
-        private int _backlightScaling = 0;
+        private int _backlightScaling = OFF;
         private int curItem = 0;
         private int countdownTimer = 0;
         private string storagePath;
@@ -822,16 +822,16 @@ namespace EBL
                     }
                 }
 
-                if (File.Exists(storagePath + "\\_donotdelete_.tmp"))
-                    File.Delete(storagePath + "\\_donotdelete_.tmp");
+                if (File.Exists(storagePath + "\\" + TEMP_FILE))
+                    File.Delete(storagePath + "\\" + TEMP_FILE);
 
-                if (Directory.Exists(storagePath + "\\temp_loader_files"))
+                if (Directory.Exists(storagePath + "\\" + TEMP_FOLDER))
                 {
-                    DirectoryInfo di = new DirectoryInfo(storagePath + "\\temp_loader_files");
+                    DirectoryInfo di = new DirectoryInfo(storagePath + "\\" + TEMP_FOLDER);
                     FileInfo[] files = di.GetFiles("*.*");
                     foreach (FileInfo fi in files)
-                        File.Delete(storagePath + "\\temp_loader_files\\" + fi.Name);
-                    Directory.Delete(storagePath + "\\temp_loader_files");
+                        File.Delete(storagePath + "\\" + TEMP_FOLDER + "\\" + fi.Name);
+                    Directory.Delete(storagePath + "\\" + TEMP_FOLDER);
                 }
             }
             catch (Exception)
