@@ -201,7 +201,7 @@ namespace EBL
                 xChildNode = xNode.ChildNodes[0];
 
                 // Retrieve the actual value we are looking for
-                sResult = xChildNode.InnerText.ToString();
+                sResult = xChildNode.InnerText;
 
             }
             catch (Exception Ex)

@@ -50,8 +50,7 @@ namespace EBL
             
             Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
             Stream imageStream = assembly.GetManifestResourceStream("EBL.assets."+imagePath);
-            Bitmap navigation_back = new Bitmap(imageStream);
-            return navigation_back;
+            return new Bitmap(imageStream);
         }
     }
 }

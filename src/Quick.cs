@@ -195,7 +195,7 @@ namespace EBL
                 {
                     string[] tFolder = folder.Split('\\', '/');
                     // The label is the last path segment with every PREFIX occurrence removed.
-                    string finalName = tFolder[tFolder.Length - 1].Replace(@PREFIX, "");
+                    string finalName = tFolder[tFolder.Length - 1].Replace(PREFIX, "");
                     // Folders whose name contains TEMP_FOLDER are never listed.
                     if (finalName.IndexOf(TEMP_FOLDER) < 0)
                     {
